@@ -35,7 +35,7 @@ namespace WelviTor
 			InitializeComponent();
 
 			// check what we've got
-			cbReadFile.Checked = testPerm(new System.Security.Permissions.FileIOPermission(System.Security.Permissions.FileIOPermissionAccess.Read, @"c:\acme\expenses"));
+			cbReadFile.Checked = testPerm(new System.Security.Permissions.FileIOPermission(System.Security.Permissions.FileIOPermissionAccess.Read, System.IO.Path.GetFullPath(@"c:\acme\expenses")));
 			// Unrestricted DNS access is demanded, so a grant limited in any way still reads as
 			// not allowed.
 			cbUseDNS.Checked = testPerm(new System.Net.DnsPermission(System.Security.Permissions.PermissionState.Unrestricted));
