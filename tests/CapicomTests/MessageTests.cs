@@ -77,6 +77,7 @@ public class MessageTests
       Put(home, "addressbook", carol, false);
     }
     Process listener = Start("Listener", listenerHome);
+    Task.Delay(TimeSpan.FromMinutes(1)).ContinueWith(_ => listener.Kill());  // fail rather than wait for a line that never comes
     try
     {
       ReadUntil(listener, "Listening on port 4242...");
@@ -88,7 +89,7 @@ public class MessageTests
       Assert.Contains("NEW ENCRYPTED MESSAGE:\n" + Text + "\n", trusted);
       Assert.Contains("  True    CN=Alice", trusted);
 
-      Send(malloryHome, "1\n1\n0\n");
+      Send(malloryHome, "1\n1\n2\n0\n");
       string untrusted = ReadUntil(listener, "WARNING");
       Assert.Equal(1, untrusted.Split("WARNING").Length - 1);  // none for the trusted message
       Assert.Contains("NEW ENCRYPTED MESSAGE:\n" + Text, untrusted);

@@ -39,7 +39,7 @@ public class ProgramTests
   {
     Process petstore = Mono("petstore.exe buy");
     string window = "";
-    for (int i = 0; i < 100 && window == ""; i++) { Thread.Sleep(200); window = Xdotool("search --name ^PetStore$"); }
+    for (int i = 0; i < 100 && window == ""; i++) { Thread.Sleep(200); window = Xdotool("search --onlyvisible --name ^PetStore$"); }
     Assert.NotEqual("", window);
     Assert.False(petstore.HasExited);
     Xdotool("windowfocus --sync " + window + " key Return");
