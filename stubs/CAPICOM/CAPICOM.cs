@@ -95,7 +95,7 @@ namespace CAPICOM
     // Throws when the signature does not hold; whether a signer is trusted is left to IsValid().
     public void Verify(string message, bool detached, CAPICOM_SIGNED_DATA_VERIFY_FLAG flag)
     {
-      SignedCms cms = detached ? new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(Content)), true) : new SignedCms();
+      SignedCms cms = new SignedCms();
       cms.Decode(Convert.FromBase64String(message));
       cms.CheckSignature(true);
       Content = Encoding.UTF8.GetString(cms.ContentInfo.Content);
