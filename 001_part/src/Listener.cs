@@ -26,7 +26,12 @@ class Listener {
       networkReader.Close();
       networkStream.Close();
       
-      _handleMessage(message);
+      try {
+        _handleMessage(message);
+      } catch (Exception e) {
+        Console.WriteLine();
+        Console.WriteLine("Could not read a message: {0}", e.Message);
+      }
     }
   }
   

@@ -59,7 +59,7 @@ class SendMsg
 			if (cert != null)
 				envelopedData.Recipients.Add(cert);
 		}
-		while (cert != null);
+		while (cert != null || envelopedData.Recipients.Count == 0);
 		
 		envelopedData.Algorithm.KeyLength = CAPICOM_ENCRYPTION_KEY_LENGTH.CAPICOM_ENCRYPTION_KEY_LENGTH_128_BITS;
 		envelopedData.Algorithm.Name = CAPICOM_ENCRYPTION_ALGORITHM.CAPICOM_ENCRYPTION_ALGORITHM_RC2;
@@ -92,7 +92,14 @@ class SendMsg
 		do
 		{
 			Console.Write("Make a selection: ");
-			selection = int.Parse(Console.ReadLine());
+			try
+			{
+				selection = int.Parse(Console.ReadLine());
+			}
+			catch (FormatException)
+			{
+				continue;
+			}
 			
 			if (bMultiple && selection == 0)
 				return null;

@@ -81,6 +81,7 @@ public class MessageTests
     try
     {
       ReadUntil(listener, "Listening on port 4242...");
+      Send(Home(), "").WaitForExit();  // an empty MY store: the listener gets an empty message and keeps listening
 
       string sent = Send(aliceHome, "2\n1\n1\n2\n0\n").StandardOutput.ReadToEnd();
       Assert.Contains("Sent the message.", sent);
@@ -98,6 +99,7 @@ public class MessageTests
     finally
     {
       listener.Kill();
+      listener.WaitForExit();  // frees port 4242 for the next test
     }
   }
 
