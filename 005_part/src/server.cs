@@ -3,8 +3,8 @@ class App
   static void Main()
   {
     // Change to the path where your .config file exists
-    string scheme = System.AppDomain.CurrentDomain.BaseDirectory;
-    string ConfigFilePath = scheme + "\\server.exe.config";
+    string baseDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
+    string ConfigFilePath = baseDirectory + "\\server.exe.config";
     System.Console.WriteLine("SERVER: configuring System.Runtime.Remoting from {0}\n",ConfigFilePath);
     System.Runtime.Remoting.RemotingConfiguration.Configure(ConfigFilePath);
     System.Console.WriteLine("SERVER: press <enter> to quit\n\n");
